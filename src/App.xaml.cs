@@ -4,9 +4,7 @@ namespace ALTAVEX.Silverlight.FileUpload
     using System.Windows;
     using System.Windows.Browser;
     using System.Windows.Controls;
-    using System.Windows.Ink;
     using System.Windows.Input;
-    using System.Windows.Media.Animation;
 
     public partial class App : Application
     {

@@ -3,8 +3,6 @@ namespace ALTAVEX.Silverlight.FileUpload
     using System;
     using System.Windows;
     using System.Windows.Controls;
-    using System.Windows.Ink;
-    using System.Windows.Media.Animation;
 
     public partial class FileListItem : UserControl
     {

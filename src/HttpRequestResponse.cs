@@ -38,11 +38,6 @@ namespace ALTAVEX.Silverlight.FileUpload
             if (Headers != null)
                 foreach (KeyValuePair<string, string> Header in Headers)
                 {
-                    // A header name must be registered in the Headers list before it can be
-                    // assigned by indexer, so unseen keys are added first.
-                    if (!HttpWebRequest.Headers.Headers.Contains(Header.Key))
-                        HttpWebRequest.Headers.Headers.Add(Header.Key);
-
                     HttpWebRequest.Headers[Header.Key] = Header.Value;
                 }
 

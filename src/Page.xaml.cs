@@ -4,9 +4,6 @@ namespace ALTAVEX.Silverlight.FileUpload
     using System.Collections.Generic;
     using System.Windows;
     using System.Windows.Controls;
-    using System.Windows.Documents;
-    using System.Windows.Ink;
-    using System.Windows.Media.Animation;
     using System.Windows.Shapes;
     using System.Windows.Browser;
     using System.IO;
@@ -297,7 +294,7 @@ namespace ALTAVEX.Silverlight.FileUpload
                 {
                     var file = new FileData();
                     file.FileAction = FileAction.Save;
-                    file.FileType = item.IsLink ? FileType.Reference : FileType.File;
+                    file.FileType = item.IsLink ? FileType.Reference : FileType.Local;
                     file.FileName = item.FileName;
                     file.IsPrimary = item.IsMainFile;
                     this.fileXml.Files.Add(file);
@@ -404,6 +401,7 @@ namespace ALTAVEX.Silverlight.FileUpload
                     else
                     {
                         this.overwriteExistingFile = true;
+                        this.totalUploaded -= this.uploadOffset / 1024.0;
                         this.uploadOffset = 0;
                     }
                 }
