@@ -160,7 +160,7 @@ namespace ALTAVEX.Silverlight.FileUpload.Tests
         }
 
         [Fact]
-        public void SendRequestPostsTheHeadersAndBodyAndRaisesTheAnswer()
+        public async Task SendRequestPostsTheHeadersAndBodyAndRaisesTheAnswer()
         {
             using (var listener = new HttpListener())
             {
@@ -181,8 +181,7 @@ namespace ALTAVEX.Silverlight.FileUpload.Tests
                 Assert.Equal("a=1&b=2", new StreamReader(context.Request.InputStream).ReadToEnd());
                 context.Response.OutputStream.Write(Encoding.UTF8.GetBytes("success=true"));
                 context.Response.Close();
-                Assert.True(answer.Task.Wait(10000));
-                Assert.Equal("success=true", answer.Task.Result);
+                Assert.Equal("success=true", await answer.Task.WaitAsync(TimeSpan.FromSeconds(10)));
             }
         }
 
