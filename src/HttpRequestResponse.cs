@@ -73,6 +73,8 @@ namespace ALTAVEX.Silverlight.FileUpload
             HttpWebResponse Response = (HttpWebResponse)HttpWebRequest.EndGetResponse(result);
             StreamReader Reader = new StreamReader(Response.GetResponseStream());
             string Body = Reader.ReadToEnd();
+            Reader.Close();
+            Response.Close();
 
             if (ResponseReceived != null)
                 ResponseReceived(this, new HttpResponseArgs(Body));

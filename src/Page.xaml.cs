@@ -110,6 +110,7 @@ namespace ALTAVEX.Silverlight.FileUpload
                 item.UpdateView();
                 item.Deleted += this.item_Deleted;
                 lstFiles.Items.Add(item);
+                FileNames.Add(file.FileName);
             }
         }
 
@@ -350,9 +351,9 @@ namespace ALTAVEX.Silverlight.FileUpload
         {
             var response = ParseParameters(e.Body);
 
-            if (response["success"] == null || response["success"] != "true")
+            if (!response.ContainsKey("success") || response["success"] != "true")
             {
-                if (response["error"] != null)
+                if (response.ContainsKey("error"))
                 {
                     HtmlPage.Window.Alert("Upload Error: \n" + HttpUtility.UrlDecode(response["error"]));
                 }
@@ -360,6 +361,10 @@ namespace ALTAVEX.Silverlight.FileUpload
                 {
                     HtmlPage.Window.Alert("An unkown error occured during upload.");
                 }
+
+                this.isUploading = false;
+                if (this.fileStream != null) this.fileStream.Close();
+                this.fileStream = null;
             }
             else
             {

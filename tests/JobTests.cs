@@ -62,7 +62,7 @@ namespace ALTAVEX.Silverlight.FileUpload.Tests
         [Fact]
         public void AddFilesListsThemWithTotalsAndPicksTheWmvAsMain()
         {
-            var host = this.Start(this.notes + " " + this.clip + "\n" + this.notes + "\n\n");
+            var host = this.Start(this.notes + " " + this.clip + "\n" + this.notes + " " + this.MakeFile("manual.pdf", 100) + "\n\n");
             host.Click("cmdAddFiles", 1);
             string show = host.Show();
             Assert.Contains("row 1: ( )  manual.pdf", show);
@@ -73,6 +73,7 @@ namespace ALTAVEX.Silverlight.FileUpload.Tests
             host.Click("cmdAddFiles", 1);
             host.Click("cmdAddFiles", 1);
             Assert.Contains("[alert] A file with the name, notes.txt, is already in the list.", this.Screen);
+            Assert.Contains("[alert] A file with the name, manual.pdf, is already in the list.", this.Screen);
             Assert.Equal(show, host.Show());
         }
 
@@ -151,12 +152,27 @@ namespace ALTAVEX.Silverlight.FileUpload.Tests
         }
 
         [Fact]
-        public void APathThatTheUploadPageRefusesIsAlerted()
+        public void UploadErrorsAreAlertedAndTheUploadCanBeTriedAgain()
         {
             var host = this.Start(this.clip + "\n", Sample.Replace("items/42", "../outside"));
             host.Click("cmdAddFiles", 1);
             this.Upload(host, "Upload Error");
             Assert.Contains("[alert] Upload Error: \nThe file name leaves the upload folder.", this.Screen);
+
+            // Tried again, the page answers with the error field alone.
+            this.uploadPage.Stop();
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add("http://127.0.0.1:" + this.port + "/");
+                listener.Start();
+                listener.GetContextAsync().ContinueWith(context =>
+                {
+                    context.Result.Response.OutputStream.Write(Encoding.UTF8.GetBytes("error=Disk+full"));
+                    context.Result.Response.Close();
+                });
+                this.Upload(host, "Disk full");
+                Assert.Contains("[alert] Upload Error: \nDisk full", this.Screen);
+            }
         }
 
         [Fact]
