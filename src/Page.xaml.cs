@@ -24,13 +24,13 @@ namespace ALTAVEX.Silverlight.FileUpload
         private FileXml fileXml;
         private string uploadPath;
         private FileListItem[] filesUploading;
-        private int uploadFile;
+        private int uploadFileIndex;
         private int uploadOffset;
         private int lastOffset;
         private double totalUploaded;
         private int chunkSize;
         private TimeSpan chunkSendTime;
-        private Queue<double> lastKbPerSecond;
+        private Queue<double> lastSecondsPerKb;
         private Stream fileStream;
         private bool overwriteExistingFile;
 
@@ -221,11 +221,11 @@ namespace ALTAVEX.Silverlight.FileUpload
         {
             var files = this.lstFiles.Items.OfType<FileListItem>();
             this.filesUploading = files.ToArray();
-            this.uploadFile = 0;
+            this.uploadFileIndex = 0;
             this.uploadOffset = 0;
             this.lastOffset = 0;
             this.chunkSize = 4096;
-            this.lastKbPerSecond = new Queue<double>();
+            this.lastSecondsPerKb = new Queue<double>();
             this.overwriteExistingFile = false;
 
             this.UploadFile();
@@ -233,15 +233,15 @@ namespace ALTAVEX.Silverlight.FileUpload
 
         private void UploadFile()
         {
-            if (uploadFile > filesUploading.Length - 1)
+            if (uploadFileIndex > filesUploading.Length - 1)
             {
                 FinishUpload(true, false);
                 return;
             }
 
-            if (filesUploading[uploadFile].IsExistingFile || filesUploading[uploadFile].IsLink)
+            if (filesUploading[uploadFileIndex].IsExistingFile || filesUploading[uploadFileIndex].IsLink)
             {
-                this.uploadFile++;
+                this.uploadFileIndex++;
                 this.UploadFile();
                 return;
             }
@@ -314,7 +314,7 @@ namespace ALTAVEX.Silverlight.FileUpload
 
         private void request_RequestStreamReady(object sender, HttpResponseArgs e)
         {
-            var file = filesUploading[uploadFile];
+            var file = filesUploading[uploadFileIndex];
 
             int currentChunkSize = this.chunkSize;
 
@@ -371,7 +371,7 @@ namespace ALTAVEX.Silverlight.FileUpload
                 var nextOffset = response["nextOffset"];
                 var serverOffset = int.Parse(nextOffset);
 
-                var file = filesUploading[uploadFile];
+                var file = filesUploading[uploadFileIndex];
 
                 var kb = uploadOffset / 1024.0;
                 file.UpdatePercentComplete(kb / file.FileSize);
@@ -383,7 +383,7 @@ namespace ALTAVEX.Silverlight.FileUpload
 
                 if (kb >= file.FileSize)
                 {
-                    this.uploadFile++;
+                    this.uploadFileIndex++;
                     this.uploadOffset = 0;
                     this.overwriteExistingFile = false;
 
@@ -411,14 +411,14 @@ namespace ALTAVEX.Silverlight.FileUpload
                     }
                 }
 
-                var sendSpeed = new TimeSpan(DateTime.Now.Ticks) - chunkSendTime;
+                var sendDuration = new TimeSpan(DateTime.Now.Ticks) - chunkSendTime;
 
-                if (uploadOffset > 0 && sendSpeed.TotalSeconds < 1)
+                if (uploadOffset > 0 && sendDuration.TotalSeconds < 1)
                 {
                     this.chunkSize *= 2;
                     if (this.chunkSize > 2097152) this.chunkSize = 2097152;
                 }
-                else if (uploadOffset > 0 && sendSpeed.TotalSeconds > 2)
+                else if (uploadOffset > 0 && sendDuration.TotalSeconds > 2)
                 {
                     this.chunkSize /= 2;
                     if (this.chunkSize < 4096) this.chunkSize = 4096;
@@ -439,10 +439,10 @@ namespace ALTAVEX.Silverlight.FileUpload
 
             var secondsPerKb = chunkUploadTime.TotalSeconds / (this.chunkSize / 1024);
 
-            if (lastKbPerSecond.Count >= 8) lastKbPerSecond.Dequeue();
-            lastKbPerSecond.Enqueue(secondsPerKb);
+            if (lastSecondsPerKb.Count >= 8) lastSecondsPerKb.Dequeue();
+            lastSecondsPerKb.Enqueue(secondsPerKb);
 
-            var avgSeconds = lastKbPerSecond.Average();
+            var avgSeconds = lastSecondsPerKb.Average();
             var timeLeft = (int)(avgSeconds * (totalSize - size));
             if (timeLeft >= 60)
             {
