@@ -70,14 +70,14 @@ namespace ALTAVEX.Silverlight.FileUpload
         public static FileXml Deserialize(string fileXml)
         {
             FileData file;
-            FileXml FileXml = new FileXml();
+            FileXml result = new FileXml();
 
             XDocument deserialized = XDocument.Parse(fileXml);
 
             // ServerPath, ClientUrl and Files are required; a missing element makes Element return
             // null and throws.
-            FileXml.ServerPath = deserialized.Root.Element("ServerPath").Value;
-            FileXml.ClientUrl = deserialized.Root.Element("ClientUrl").Value;
+            result.ServerPath = deserialized.Root.Element("ServerPath").Value;
+            result.ClientUrl = deserialized.Root.Element("ClientUrl").Value;
             
             foreach (XElement element in deserialized.Root.Element("Files").Elements("File"))
             {
@@ -92,10 +92,10 @@ namespace ALTAVEX.Silverlight.FileUpload
                 // Value joins all text under File, so a name written by Serialize round-trips
                 // unchanged.
                 file.FileName = element.Value;
-                FileXml.Files.Add(file);
+                result.Files.Add(file);
             }
             
-            return FileXml;
+            return result;
         }
 
         public FileXml Clone()

@@ -30,25 +30,25 @@ namespace ALTAVEX.Silverlight.FileUpload
 
         public void SendRequest()
         {
-            HttpWebRequest HttpWebRequest = (HttpWebRequest)HttpWebRequest.Create(url);
+            HttpWebRequest webRequest = (HttpWebRequest)HttpWebRequest.Create(url);
 
-            HttpWebRequest.ContentType = ContentType;
-            HttpWebRequest.Method = Method;
+            webRequest.ContentType = ContentType;
+            webRequest.Method = Method;
 
             if (Headers != null)
                 foreach (KeyValuePair<string, string> Header in Headers)
                 {
-                    HttpWebRequest.Headers[Header.Key] = Header.Value;
+                    webRequest.Headers[Header.Key] = Header.Value;
                 }
 
             // Setting headers and content type must finish before this call, because the request
             // stream is opened next.
-            HttpWebRequest.BeginGetRequestStream(new AsyncCallback(RequestStream), HttpWebRequest);
+            webRequest.BeginGetRequestStream(new AsyncCallback(RequestStream), webRequest);
         }
 
         private void RequestStream(IAsyncResult result)
         {
-            HttpWebRequest HttpWebRequest = (HttpWebRequest)result.AsyncState;
+            HttpWebRequest webRequest = (HttpWebRequest)result.AsyncState;
             HttpResponseArgs args = new HttpResponseArgs();
 
             // Handlers must set args.Body synchronously here; whatever it holds when they return
@@ -56,21 +56,21 @@ namespace ALTAVEX.Silverlight.FileUpload
             if (RequestStreamReady != null)
                 RequestStreamReady(this, args);
 
-            StreamWriter writer = new StreamWriter(HttpWebRequest.EndGetRequestStream(result));
+            StreamWriter writer = new StreamWriter(webRequest.EndGetRequestStream(result));
             writer.Write(args.Body);
             writer.Close();
 
             // The body writer is closed before asking for the response, since the request is not
             // complete until its stream is closed.
-            HttpWebRequest.BeginGetResponse(new AsyncCallback(ResponseProceed), HttpWebRequest);
+            webRequest.BeginGetResponse(new AsyncCallback(ResponseProceed), webRequest);
         }
 
         private void ResponseProceed(IAsyncResult result)
         {
-            HttpWebRequest HttpWebRequest = (HttpWebRequest)result.AsyncState;
+            HttpWebRequest webRequest = (HttpWebRequest)result.AsyncState;
             // A failed request throws here on the callback thread, so ResponseReceived is not
             // raised.
-            HttpWebResponse Response = (HttpWebResponse)HttpWebRequest.EndGetResponse(result);
+            HttpWebResponse Response = (HttpWebResponse)webRequest.EndGetResponse(result);
             StreamReader Reader = new StreamReader(Response.GetResponseStream());
             string Body = Reader.ReadToEnd();
             Reader.Close();
