@@ -61,8 +61,7 @@ namespace ALTAVEX.Silverlight.FileUpload
             this.FileName = fileInfo.Name;
             using (var stream = fileInfo.OpenRead())
             {
-                var kb = stream.Length / 1024.0;
-                this.FileSize = kb;
+                this.FileSize = stream.Length / 1024.0;
                 stream.Close();
             }
 

@@ -92,7 +92,7 @@ namespace ALTAVEX.Silverlight.FileUpload
 
         private void LoadExistingFiles()
         {
-            var filesValue = ((ScriptObject)filesField).GetProperty("value").ToString();
+            var filesValue = filesField.GetProperty("value").ToString();
 
             filesValue = HttpUtility.HtmlDecode(filesValue);
 
@@ -219,8 +219,7 @@ namespace ALTAVEX.Silverlight.FileUpload
 
         private void UploadFiles()
         {
-            var files = this.lstFiles.Items.OfType<FileListItem>();
-            this.filesUploading = files.ToArray();
+            this.filesUploading = this.lstFiles.Items.OfType<FileListItem>().ToArray();
             this.uploadFileIndex = 0;
             this.uploadOffset = 0;
             this.lastOffset = 0;
@@ -368,8 +367,7 @@ namespace ALTAVEX.Silverlight.FileUpload
             }
             else
             {
-                var nextOffset = response["nextOffset"];
-                var serverOffset = int.Parse(nextOffset);
+                var serverOffset = int.Parse(response["nextOffset"]);
 
                 var file = filesUploading[uploadFileIndex];
 
